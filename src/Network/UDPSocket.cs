@@ -1,0 +1,142 @@
+using System;
+using System.Linq;
+using System.Text;
+using System.Net.Sockets;
+using System.Net;
+using System.Threading;
+
+namespace Network
+{
+    /// <summary>
+    /// Blocking UDP text exchange built on async calls plus wait handles with a 5-second timeout.
+    /// </summary>
+    public class UDPSocket {
+        /// <summary>
+        /// Static handles are shared by every instance, so concurrent calls on different sockets
+        /// can signal each other.
+        /// </summary>
+        private static ManualResetEvent _clientDone = new ManualResetEvent(false);
+        private static ManualResetEvent mReceiveDone = new ManualResetEvent(false);
+        private static ManualResetEvent mSendDone = new ManualResetEvent(false);
+        const int TIMEOUT_MILLISECONDS = 5000;
+        const int MAX_BUFFER_SIZE = 2048;
+        const int ECHO_PORT = 7;
+        const int QOTD_PORT = 17;
+
+        public Socket NativeSocket { get { return mSocket; } }
+
+        private Socket mSocket;
+        private int portNumber = 8887;
+        private Thread mReceiveThread;
+
+        public UDPSocket() {
+            mSocket = new Socket(AddressFamily.InterNetwork, SocketType.Dgram, ProtocolType.Udp);
+        }
+
+        /// <summary>
+        /// Returns the SocketError name, or "Operation Timeout" if nothing completes within 5
+        /// seconds.
+        /// </summary>
+        public string Send(string data) {
+            string response = "Operation Timeout";
+
+            if (mSocket != null) {
+                SocketAsyncEventArgs socketEventArg = new SocketAsyncEventArgs();
+                socketEventArg.RemoteEndPoint = new IPEndPoint(new IPAddress(new byte[] { 192, 168, 0, 100 }), portNumber);
+
+                socketEventArg.Completed += new EventHandler<SocketAsyncEventArgs>((s, e) => {
+                    response = e.SocketError.ToString();
+                    _clientDone.Set();
+                });
+
+                byte[] payload = Encoding.UTF8.GetBytes(data);
+                socketEventArg.SetBuffer(payload, 0, payload.Length);
+
+                // Reset before starting so an earlier signal cannot end this wait.
+                _clientDone.Reset();
+                mSocket.SendToAsync(socketEventArg);
+                _clientDone.WaitOne(TIMEOUT_MILLISECONDS);
+            }
+            else {
+                response = "Socket is not initialized";
+            }
+
+            return response;
+        }
+
+        public void WaitForSendReceived() {
+            _clientDone.WaitOne(TIMEOUT_MILLISECONDS);
+        }
+
+        public string Receive() {
+            string response = "Operation Timeout";
+
+            if (mSocket != null) {
+                SocketAsyncEventArgs socketEventArg = new SocketAsyncEventArgs();
+                socketEventArg.RemoteEndPoint = new IPEndPoint(IPAddress.Any, portNumber);
+                socketEventArg.SetBuffer(new byte[MAX_BUFFER_SIZE], 0, MAX_BUFFER_SIZE);
+
+                socketEventArg.Completed += new EventHandler<SocketAsyncEventArgs>((s, e) => {
+                    if (e.SocketError == SocketError.Success) {
+                        response = Encoding.UTF8.GetString(e.Buffer, e.Offset, e.BytesTransferred);
+                        // Trailing NULs are stripped from the decoded text.
+                        response = response.Trim('\0');
+                    }
+                    else {
+                        response = e.SocketError.ToString();
+                    }
+
+                    _clientDone.Set();
+                });
+
+                _clientDone.Reset();
+                mSocket.ReceiveFromAsync(socketEventArg);
+                _clientDone.WaitOne(TIMEOUT_MILLISECONDS);
+            }
+            else {
+                response = "Socket is not initialized";
+            }
+
+            return response;
+        }
+
+        public void StartReceiveThread(){
+            ThreadStart threadFunction = new ThreadStart(ReceiveLoop);
+            mReceiveThread = new Thread(threadFunction);
+            mReceiveThread.Start();
+        }
+
+        /// <summary>
+        /// Never returns; each received message overwrites the same local variable.
+        /// </summary>
+        public void ReceiveLoop() {
+            string response = "Operation Timeout";
+
+            while (true) {
+                SocketAsyncEventArgs socketEventArg = new SocketAsyncEventArgs();
+                socketEventArg.RemoteEndPoint = new IPEndPoint(IPAddress.Any, portNumber);
+                socketEventArg.SetBuffer(new byte[MAX_BUFFER_SIZE], 0, MAX_BUFFER_SIZE);
+
+                socketEventArg.Completed += new EventHandler<SocketAsyncEventArgs>((s, e) => {
+                    if (e.SocketError == SocketError.Success) {
+                        response = Encoding.UTF8.GetString(e.Buffer, e.Offset, e.BytesTransferred);
+                        response = response.Trim('\0');
+                    }
+                    else {
+                        response = e.SocketError.ToString();
+                    }
+                    mReceiveDone.Set();
+                });
+
+                mReceiveDone.Reset();
+                mSocket.ReceiveFromAsync(socketEventArg);
+                mReceiveDone.WaitOne(TIMEOUT_MILLISECONDS);
+            }
+        }
+
+        public void Close() {
+            if (mSocket != null)
+                mSocket.Close();
+        }
+    }
+}
