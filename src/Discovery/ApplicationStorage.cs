@@ -207,7 +207,7 @@ namespace Discovery {
 
 
 				// Get the names of the files in the directory.
-				string[] files = storage.GetFileNames(path);
+				string[] files = GetFileNamesIn(storage, "WorldData");
 				var allFiles = new System.Collections.Generic.List<string>();
 
 				foreach (var file in files) {
@@ -511,12 +511,29 @@ namespace Discovery {
 			return true;
 		}
 
+		/// <summary>
+		/// The bare names of the files saved directly in folder. Saved names keep their backslashes,
+		/// which this host takes as part of one name at the store's root, so the root is listed.
+		/// </summary>
+		private static string[] GetFileNamesIn(IsolatedStorageFile storage, string folder) {
+			string prefix = folder + "\\";
+			var names = new System.Collections.Generic.List<string>();
+
+			foreach (var file in storage.GetFileNames()) {
+				if (file.StartsWith(prefix) && file.IndexOf('\\', prefix.Length) < 0) {
+					names.Add(file.Substring(prefix.Length));
+				}
+			}
+
+			return names.ToArray();
+		}
+
 		public string[] GetFiles(string folder) {
 
 			var path = System.IO.Path.Combine(folder, "*.*");
 
 			var storage = UserStorage;
-			var files = storage.GetFileNames(path);
+			var files = GetFileNamesIn(storage, folder);
 
 			return files;
 		}
@@ -544,7 +561,7 @@ namespace Discovery {
 				var storage = UserStorage;
 				var path = System.IO.Path.Combine(folder, "*.*");
 
-				var filenames = storage.GetFileNames(path);
+				var filenames = GetFileNamesIn(storage, folder);
 
 				// When count is at least the number of files, nothing is deleted.
 				if (filenames.Length <= count)

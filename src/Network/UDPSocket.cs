@@ -25,6 +25,11 @@ namespace Network
 
         public Socket NativeSocket { get { return mSocket; } }
 
+        /// <summary>
+        /// The peer that Send talks to.
+        /// </summary>
+        public IPAddress PeerAddress { get; set; } = new IPAddress(new byte[] { 192, 168, 0, 100 });
+
         private Socket mSocket;
         private int portNumber = 8887;
         private Thread mReceiveThread;
@@ -42,19 +47,20 @@ namespace Network
 
             if (mSocket != null) {
                 SocketAsyncEventArgs socketEventArg = new SocketAsyncEventArgs();
-                socketEventArg.RemoteEndPoint = new IPEndPoint(new IPAddress(new byte[] { 192, 168, 0, 100 }), portNumber);
+                socketEventArg.RemoteEndPoint = new IPEndPoint(PeerAddress, portNumber);
 
-                socketEventArg.Completed += new EventHandler<SocketAsyncEventArgs>((s, e) => {
+                var completed = new EventHandler<SocketAsyncEventArgs>((s, e) => {
                     response = e.SocketError.ToString();
                     _clientDone.Set();
                 });
+                socketEventArg.Completed += completed;
 
                 byte[] payload = Encoding.UTF8.GetBytes(data);
                 socketEventArg.SetBuffer(payload, 0, payload.Length);
 
                 // Reset before starting so an earlier signal cannot end this wait.
                 _clientDone.Reset();
-                mSocket.SendToAsync(socketEventArg);
+                if (!mSocket.SendToAsync(socketEventArg)) completed(mSocket, socketEventArg);
                 _clientDone.WaitOne(TIMEOUT_MILLISECONDS);
             }
             else {
@@ -76,7 +82,7 @@ namespace Network
                 socketEventArg.RemoteEndPoint = new IPEndPoint(IPAddress.Any, portNumber);
                 socketEventArg.SetBuffer(new byte[MAX_BUFFER_SIZE], 0, MAX_BUFFER_SIZE);
 
-                socketEventArg.Completed += new EventHandler<SocketAsyncEventArgs>((s, e) => {
+                var completed = new EventHandler<SocketAsyncEventArgs>((s, e) => {
                     if (e.SocketError == SocketError.Success) {
                         response = Encoding.UTF8.GetString(e.Buffer, e.Offset, e.BytesTransferred);
                         // Trailing NULs are stripped from the decoded text.
@@ -88,9 +94,10 @@ namespace Network
 
                     _clientDone.Set();
                 });
+                socketEventArg.Completed += completed;
 
                 _clientDone.Reset();
-                mSocket.ReceiveFromAsync(socketEventArg);
+                if (!mSocket.ReceiveFromAsync(socketEventArg)) completed(mSocket, socketEventArg);
                 _clientDone.WaitOne(TIMEOUT_MILLISECONDS);
             }
             else {
@@ -117,7 +124,7 @@ namespace Network
                 socketEventArg.RemoteEndPoint = new IPEndPoint(IPAddress.Any, portNumber);
                 socketEventArg.SetBuffer(new byte[MAX_BUFFER_SIZE], 0, MAX_BUFFER_SIZE);
 
-                socketEventArg.Completed += new EventHandler<SocketAsyncEventArgs>((s, e) => {
+                var completed = new EventHandler<SocketAsyncEventArgs>((s, e) => {
                     if (e.SocketError == SocketError.Success) {
                         response = Encoding.UTF8.GetString(e.Buffer, e.Offset, e.BytesTransferred);
                         response = response.Trim('\0');
@@ -127,9 +134,10 @@ namespace Network
                     }
                     mReceiveDone.Set();
                 });
+                socketEventArg.Completed += completed;
 
                 mReceiveDone.Reset();
-                mSocket.ReceiveFromAsync(socketEventArg);
+                if (!mSocket.ReceiveFromAsync(socketEventArg)) completed(mSocket, socketEventArg);
                 mReceiveDone.WaitOne(TIMEOUT_MILLISECONDS);
             }
         }

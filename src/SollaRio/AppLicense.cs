@@ -9,9 +9,6 @@ using System.Security.Cryptography;
 using Android;
 using Android.App;
 using Android.Content;
-using Android.Util;
-using Android.Database;
-using Android.Widget;
 using Android.OS;
 
 namespace SollaRio
@@ -154,6 +151,7 @@ namespace SollaRio
                         "&extra1=" + productid +
                         "&extra2=" + AssemblyVersion.ToString() +
                         "&junk=" + DateTime.Now.ToString("yyyy_MM_dd_HH_mm_ss");
+                SendHTTP(URI);
             }
             catch (Exception ex)
             {

@@ -72,8 +72,8 @@ namespace SollaRio.container
                 return -1;
             }
 
-            // Above the last key the answer is fixed, so the search only runs inside the range.
-            if (key.CompareTo(mKeyArray[mCurrSize - 1]) > 0)
+            // At or above the last key the answer is fixed, so the search only runs inside the range.
+            if (key.CompareTo(mKeyArray[mCurrSize - 1]) >= 0)
             {
                 return mCurrSize - 1;
             }
