@@ -113,7 +113,7 @@ namespace Discovery
 
         protected override void Draw(GameTime gameTime)
         {
-            GraphicsDevice.Clear(Color.Black);
+            GraphicsDevice.Clear(Color.CornflowerBlue);
 
             foreach (BaseEvent e in Events)
             {
