@@ -88,6 +88,10 @@ namespace Discovery.Tests
             for (int x = 1; x <= 3; x++)
                 for (int z = 1; z <= 3; z++)
                     Assert.Contains(terrain.ChunkIndexMap[terrain.GetIndexByChunkCoord(x, z)], game.ChunksForRebuild);
+            Chunk middle = terrain.ChunkIndexMap[terrain.GetIndexByChunkCoord(2, 2)];
+            Assert.Same(terrain.ChunkIndexMap[terrain.GetIndexByChunkCoord(3, 1)], middle.mNorthEast);
+            Assert.Same(middle, middle.mNorthEast.mSouthWest);
+            Assert.Same(middle.mWest, middle.mNorthWest.mSouth);
 
             // The chained blast finds itself among the events and queues no second one.
             mFixture.RunUntil(() => !game.Events.Contains(chained));
