@@ -20,7 +20,6 @@ namespace Discovery
         GraphicsDeviceManager mGraphics;
         SpriteBatch mSpriteBatch;
         BasicEffect mEffect;
-        GameResourceManager mResourceManager;
         List<Chunk> mChunksForRebuild = new List<Chunk>();
 
         public DebugLog DebugLog;
@@ -62,10 +61,10 @@ namespace Discovery
         {
             mSpriteBatch = new SpriteBatch(GraphicsDevice);
             mEffect = new BasicEffect(GraphicsDevice);
-            mResourceManager = new GameResourceManager(Content);
+            GameResourceManager resources = new GameResourceManager(Content);
 
-            Fizz = mResourceManager.GetSoundEffect("fizz");
-            ExplosionSound = mResourceManager.GetSoundEffect("explosion");
+            Fizz = resources.GetSoundEffect("fizz");
+            ExplosionSound = resources.GetSoundEffect("explosion");
             MainFont = Content.Load<SpriteFont>("MainFont");
 
             Explosion.PreCalcSphereOffsets();
