@@ -41,6 +41,17 @@ namespace Discovery.Tests
                 return ReadAll(stream);
         }
 
+        /// <summary>
+        /// Saves name.dic and name.data, then loads name.dic, which leaves name.dic.temp.
+        /// </summary>
+        void SaveWorldWithTemp(string name)
+        {
+            mStorage.CompressAndSaveWorldFile(name + ".dic", new MemoryStream(mWorld));
+            mStorage.CompressAndSaveWorldFile(name + ".data", new MemoryStream(mWorld));
+            mStorage.GetWorldDataFileStream(name + ".dic", out Stream temp);
+            temp.Dispose();
+        }
+
         [Fact]
         public void WorldIsSavedCompressedAndLoadsBack()
         {
@@ -71,10 +82,7 @@ namespace Discovery.Tests
         [Fact]
         public void SavedWorldsAreListedWithDateAndSize()
         {
-            mStorage.CompressAndSaveWorldFile("a.dic", new MemoryStream(mWorld));
-            mStorage.CompressAndSaveWorldFile("a.data", new MemoryStream(mWorld));
-            mStorage.GetWorldDataFileStream("a.dic", out Stream temp);
-            temp.Dispose();
+            SaveWorldWithTemp("a");
 
             Assert.Equal(new[] { "a.dic" }, mStorage.GetWorldFiles());
             float size = mStorage.GetFileSize("WorldData\\a.dic") + mStorage.GetFileSize("WorldData\\a.data");
@@ -98,11 +106,8 @@ namespace Discovery.Tests
         [Fact]
         public void DeletingAWorldRemovesItsFilesAndTemporaries()
         {
-            mStorage.CompressAndSaveWorldFile("a.dic", new MemoryStream(mWorld));
-            mStorage.CompressAndSaveWorldFile("a.data", new MemoryStream(mWorld));
-            mStorage.GetWorldDataFileStream("a.dic", out Stream temp);
-            temp.Dispose();
-            mStorage.GetWorldDataFileStream("a.data", out temp);
+            SaveWorldWithTemp("a");
+            mStorage.GetWorldDataFileStream("a.data", out Stream temp);
             temp.Dispose();
 
             mStorage.DeleteWorld("a");
