@@ -32,13 +32,9 @@ namespace Discovery.Tests
             return copy.ToArray();
         }
 
-        /// <summary>
-        /// LoadFileToMemory leaves its file open, which would lock it against the next writer.
-        /// </summary>
         byte[] Load(string folder, string name)
         {
-            using (Stream stream = mStorage.LoadFile(folder, name))
-                return ReadAll(stream);
+            return mStorage.LoadFileToMemory(folder, name).ToArray();
         }
 
         /// <summary>

@@ -483,8 +483,7 @@ namespace Discovery {
 			}
 			catch (Exception e) {
 				Game1.Instance.DebugLog.LogError(e.Message, e);
-				// -1 marks a failure. Callers summing sizes, such as GetUsedCacheSize, will have
-				// one subtracted for each unreadable file.
+				// -1 marks a failure. GetUsedCacheSize leaves such files out of its total.
 				return -1;
 			}
 		}
@@ -497,11 +496,10 @@ namespace Discovery {
 					storage.CreateDirectory(folder);
 				}
 
-				var outFile = new StreamWriter(new IsolatedStorageFileStream(folder + "\\" + fileName, FileMode.Create, storage));
+				using (var outFile = new StreamWriter(new IsolatedStorageFileStream(folder + "\\" + fileName, FileMode.Create, storage))) {
 
-				CopyStream(stream, outFile.BaseStream);
-
-				outFile.Close();
+					CopyStream(stream, outFile.BaseStream);
+				}
 			}
 			catch (Exception ex) {
 				Game1.Instance.DebugLog.LogError(ex.Message, ex);
@@ -611,7 +609,9 @@ namespace Discovery {
 			foreach (var s in files) {
 				var fullname = folder + "\\" + s;
 
-				totalsize += GetFileSize(fullname);
+				long size = GetFileSize(fullname);
+				if (size != -1)
+					totalsize += size;
 			}
 			return totalsize;
 		}
@@ -655,6 +655,7 @@ namespace Discovery {
 			var stream = LoadFile(folder, fileName);
 
 			CopyStream(stream, inFile);
+			stream.Close();
 			return inFile;
 		}
 	}
