@@ -1,5 +1,6 @@
 using System.Net;
 using System.Net.Sockets;
+using System.Threading;
 using System.Threading.Tasks;
 using Microsoft.Xna.Framework;
 using Discovery.Objects;
@@ -113,7 +114,11 @@ namespace Discovery.Tests
 
             Assert.Equal("Success", socket.Send("nobody"));
             Assert.Equal("Operation Timeout", socket.Receive());
+
+            Task loop = Task.Run(socket.ReceiveLoop);
+            Thread.Sleep(100);
             socket.Close();
+            Assert.True(loop.Wait(5000));
         }
     }
 }

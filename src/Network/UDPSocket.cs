@@ -12,12 +12,11 @@ namespace Network
     /// </summary>
     public class UDPSocket {
         /// <summary>
-        /// Static handles are shared by every instance, so concurrent calls on different sockets
-        /// can signal each other.
+        /// Each socket waits on its own handles.
         /// </summary>
-        private static ManualResetEvent _clientDone = new ManualResetEvent(false);
-        private static ManualResetEvent mReceiveDone = new ManualResetEvent(false);
-        private static ManualResetEvent mSendDone = new ManualResetEvent(false);
+        private ManualResetEvent _clientDone = new ManualResetEvent(false);
+        private ManualResetEvent mReceiveDone = new ManualResetEvent(false);
+        private ManualResetEvent mSendDone = new ManualResetEvent(false);
         const int TIMEOUT_MILLISECONDS = 5000;
         const int MAX_BUFFER_SIZE = 2048;
         const int ECHO_PORT = 7;
@@ -114,7 +113,8 @@ namespace Network
         }
 
         /// <summary>
-        /// Never returns; each received message overwrites the same local variable.
+        /// Returns when the socket is closed; each received message overwrites the same local
+        /// variable.
         /// </summary>
         public void ReceiveLoop() {
             string response = "Operation Timeout";
@@ -137,8 +137,14 @@ namespace Network
                 socketEventArg.Completed += completed;
 
                 mReceiveDone.Reset();
-                if (!mSocket.ReceiveFromAsync(socketEventArg)) completed(mSocket, socketEventArg);
-                mReceiveDone.WaitOne(TIMEOUT_MILLISECONDS);
+                try {
+                    if (!mSocket.ReceiveFromAsync(socketEventArg)) completed(mSocket, socketEventArg);
+                }
+                catch (ObjectDisposedException) {
+                    return;
+                }
+                // Waits for this receive to complete, so receives never stack up.
+                mReceiveDone.WaitOne();
             }
         }
 
