@@ -39,6 +39,7 @@ namespace Android.Content
     public class Intent
     {
         public const string ActionView = "android.intent.action.VIEW";
+        public const string ActionSend = "android.intent.action.SEND";
         public const string ActionSendto = "android.intent.action.SENDTO";
         public const string ActionChooser = "android.intent.action.CHOOSER";
         public const string ExtraText = "android.intent.extra.TEXT";
@@ -69,9 +70,21 @@ namespace Android.Content
             return this;
         }
 
+        public Intent SetData(Android.Net.Uri data)
+        {
+            mData = data;
+            return this;
+        }
+
         public Intent PutExtra(string name, string value)
         {
             mExtras.Add(name + "=" + value);
+            return this;
+        }
+
+        public Intent PutExtra(string name, string[] value)
+        {
+            mExtras.Add(name + "=[" + string.Join(", ", value) + "]");
             return this;
         }
 
@@ -199,6 +212,11 @@ namespace Java.IO
         public string ReadLine()
         {
             return mReader.ReadLine();
+        }
+
+        public void Close()
+        {
+            mReader.Close();
         }
     }
 }

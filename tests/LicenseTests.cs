@@ -117,6 +117,7 @@ namespace Discovery.Tests
         {
             string share = ConsoleOf(() => AppLicense.SendEmail("Discovery"));
             Assert.Contains("android.intent.action.CHOOSER", share);
+            Assert.Contains("target: { action: android.intent.action.SEND, type: text/plain", share);
             Assert.Contains("android.intent.extra.SUBJECT=Discovery for Android", share);
             Assert.Contains("android.intent.extra.TEXT=Hi, check out the Discovery for Android.", share);
 
@@ -124,6 +125,8 @@ namespace Discovery.Tests
             string feedback = ConsoleOf(() => AppLicense.SendBugReport("Discovery"));
             Assert.Contains("android.intent.extra.SUBJECT=[Discovery+] Feedback - FULL ( v1.0.0.0 )", feedback);
             Assert.Contains("android.intent.extra.TEXT=Hi Bellatia,", feedback);
+            Assert.Contains("action: android.intent.action.SENDTO, data: mailto:", feedback);
+            Assert.Contains("android.intent.extra.EMAIL=[feedback@mail.example]", feedback);
         }
     }
 }

@@ -191,6 +191,7 @@ namespace SollaRio
                 WebResponse response = (WebResponse)request.EndGetResponse(result);
                 StreamReader ioStream = new StreamReader(response.GetResponseStream());
                 ioStream.ReadToEnd();
+                response.Close();
             }
             catch (Exception ex)
             {
@@ -290,9 +291,9 @@ namespace SollaRio
             string message = "http://www.amazon.com/gp/mas/dl/android?p=com.rentaza.discovery";
             string finalmsg = "Hi, check out the " + productname + " for Android. Link: "+ message;
 
-            // ActionSendto with a chooser lets the user pick a mail or messaging app; the store
-            // link travels in the body text.
-            Intent emailIntent = new Intent(Intent.ActionSendto);
+            // ActionSend of plain text with a chooser lets the user pick a mail or messaging app; the
+            // store link travels in the body text.
+            Intent emailIntent = new Intent(Intent.ActionSend);
 
             emailIntent.SetType("text/plain");
             emailIntent.PutExtra(Intent.ExtraText,finalmsg);
@@ -312,8 +313,8 @@ namespace SollaRio
 
             Intent emailIntent = new Intent(Intent.ActionSendto);
 
-            emailIntent.SetType("text/plain");
-            emailIntent.PutExtra(Intent.ExtraEmail, "feedback@mail.example");
+            emailIntent.SetData(Android.Net.Uri.Parse("mailto:"));
+            emailIntent.PutExtra(Intent.ExtraEmail, new string[] { "feedback@mail.example" });
             emailIntent.PutExtra(Intent.ExtraText, "Hi Bellatia,");
             emailIntent.PutExtra(Intent.ExtraSubject, subject);
             mActivity.StartActivity(Intent.CreateChooser(emailIntent, "Send email"));
@@ -334,6 +335,7 @@ namespace SollaRio
             {
                 Java.IO.RandomAccessFile reader = new Java.IO.RandomAccessFile("/proc/meminfo", "r");
                 String load = reader.ReadLine();
+                reader.Close();
 
 
                 // Get the number substring.
