@@ -37,6 +37,14 @@ namespace Discovery.Tests
         {
             Assert.Equal(new[] { 0f, 3f, 10f, 13f }, mMusic.PlayList.KeyArray);
             Assert.Equal(new[] { 0, -1, 1, -1 }, mMusic.PlayList.ValueArray);
+
+            // A silence entry gets no end of its own.
+            MusicManager silent = new MusicManager();
+            silent.Songs.Add(mMusic.Songs[0]);
+            silent.PlayList.Add(0, 0);
+            silent.PlayList.Add(1, -1);
+            silent.CompilePlayList(60);
+            Assert.Equal(new[] { 0f, 1f, 3f }, silent.PlayList.KeyArray);
         }
 
         [Fact]

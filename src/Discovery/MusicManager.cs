@@ -98,8 +98,8 @@ namespace Discovery
         public List<Song> Songs { get { return mSongs; } }
 
         /// <summary>
-        /// Adds a -1 marker 180/timeDivider after each entry, e.g. timeDivider 1 ends a song at key
-        /// + 180.
+        /// Adds a -1 marker 180/timeDivider after each song entry, e.g. timeDivider 1 ends a song at
+        /// key + 180.
         /// </summary>
         public void CompilePlayList(float timeDivider)
         {
@@ -112,8 +112,11 @@ namespace Discovery
 
             foreach (var songID in songIDs)
             {
-                Song song = mSongs[songID];
                 float key = keys[i++];
+                // A -1 entry is silence already and gets no end of its own.
+                if (songID == -1)
+                    continue;
+                Song song = mSongs[songID];
                 float nextKey = (key + 180.0f / timeDivider);
                 mPlayList.Add(nextKey, -1);
             }
