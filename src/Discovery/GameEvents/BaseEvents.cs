@@ -210,8 +210,8 @@ namespace Discovery.GameEvents
                     {
                         bool alreadyExplodes = false;
                         // Positions are compared exactly, so a duplicate is found only when the
-                        // floats match.
-                        foreach (BaseEvent be in Game1.Instance.Events)
+                        // floats match. Explosions queued this frame count too.
+                        foreach (BaseEvent be in Game1.Instance.Events.Concat(Game1.Instance.NewAddedEvents))
                         {
                             if (be.Position == offVec)
                             {
