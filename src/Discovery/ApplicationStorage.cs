@@ -11,11 +11,7 @@ namespace Discovery {
 
 		private IsolatedStorageFile UserStorage {
 			get {
-				IsolatedStorageFile storage = null;
-
-				storage = IsolatedStorageFile.GetUserStoreForApplication();
-
-				return storage;
+				return IsolatedStorageFile.GetUserStoreForApplication();
 			}
 		}
 
@@ -29,13 +25,8 @@ namespace Discovery {
 				string version = "undefined";
 
 				foreach (var attribute in attributes) {
-					if (attribute is AssemblyProductAttribute) {
-						AssemblyProductAttribute productAttribute = (AssemblyProductAttribute)attribute;
-						string productName = productAttribute.Product;
-					}
-					if (attribute is AssemblyFileVersionAttribute) {
-						AssemblyFileVersionAttribute productAttribute = (AssemblyFileVersionAttribute)attribute;
-						version = productAttribute.Version;
+					if (attribute is AssemblyFileVersionAttribute fileVersionAttribute) {
+						version = fileVersionAttribute.Version;
 					}
 				}
 
@@ -52,7 +43,6 @@ namespace Discovery {
 
 					long AdditionalSpaceNeeded = 100 * MB;
 
-					long quota = storage.Quota;
 					long free = storage.AvailableFreeSpace;
 
 					// The quota is raised only when less than 100 MB is free. For example, with a
@@ -140,9 +130,7 @@ namespace Discovery {
 				}
 			}
 
-			Stream stream = new IsolatedStorageFileStream(fileNameWithPath, fmode, faccess, storage);
-
-			return stream;
+			return new IsolatedStorageFileStream(fileNameWithPath, fmode, faccess, storage);
 		}
 
 		public bool CompressAndSaveWorldFile(string fileName, Stream stream) {
@@ -182,9 +170,9 @@ namespace Discovery {
 			MemoryStream tempFile = new MemoryStream();
 
 			try {
-				DeflateStream filestream2 = new DeflateStream(zippedStream, CompressionMode.Decompress);
+				DeflateStream decompressStream = new DeflateStream(zippedStream, CompressionMode.Decompress);
 
-				CopyStream(filestream2, tempFile);
+				CopyStream(decompressStream, tempFile);
 
 			}
 			catch (Exception e) {
@@ -202,9 +190,6 @@ namespace Discovery {
 			var storage = UserStorage;
 
 			try {
-
-				string path = System.IO.Path.Combine("WorldData", "*");
-
 
 				// Get the names of the files in the directory.
 				string[] files = GetFileNamesIn(storage, "WorldData");
@@ -235,9 +220,9 @@ namespace Discovery {
 						MemoryStream tempFile = new MemoryStream();
 						// This pass only tests whether the file decompresses. The inflated bytes
 						// are thrown away, and on success the file is closed unchanged.
-						DeflateStream filestream2 = new DeflateStream(fileStream, CompressionMode.Decompress);
+						DeflateStream decompressStream = new DeflateStream(fileStream, CompressionMode.Decompress);
 
-						CopyStream(filestream2, tempFile);
+						CopyStream(decompressStream, tempFile);
 
 						fileStream.Close();
 					}
@@ -323,8 +308,8 @@ namespace Discovery {
 					// A corrupt or partial archive is only logged here, so the method still
 					// returns true with whatever bytes were decompressed before the failure.
 					try {
-						DeflateStream filestream2 = new DeflateStream(zippedStream, CompressionMode.Decompress);
-						CopyStream(filestream2, stream);
+						DeflateStream decompressStream = new DeflateStream(zippedStream, CompressionMode.Decompress);
+						CopyStream(decompressStream, stream);
 					}
 					catch (Exception e) {
 						Game1.Instance.DebugLog.LogError(e.Message, e);
@@ -354,27 +339,24 @@ namespace Discovery {
 			try {
 				var storage = UserStorage;
 
-				var path = System.IO.Path.Combine("WorldData", "*.dic");
-
-
 				// Get the names of the files in the directory.
 				files = storage.GetFileNames();
 				var allFiles = new System.Collections.Generic.List<string>();
-				char[] signArr = new char[]{ '\\' };
+				char[] backslash = new char[]{ '\\' };
 
 				// The listing is taken at the store root. Only names with one or two
 				// backslash-separated parts are kept, and only the last part is returned. The
 				// ".temp" check stops "x.dic.temp" from being listed as a world.
 				foreach (var file in files) {
-					string[] fileparts = file.Split(signArr);
+					string[] fileparts = file.Split(backslash);
 
 					if(fileparts.Length==0 || fileparts.Length>2)
 						continue;
 
-					var temp_file = fileparts[fileparts.Length-1];
+					var fileName = fileparts[fileparts.Length-1];
 
-					if (temp_file.Contains(".dic") && !temp_file.Contains(".temp")) {
-						allFiles.Add(temp_file);
+					if (fileName.Contains(".dic") && !fileName.Contains(".temp")) {
+						allFiles.Add(fileName);
 					}
 				}
 
@@ -434,7 +416,6 @@ namespace Discovery {
 		public string GetWorldInfo(string fileName) {
 
 			try {
-				var path = System.IO.Path.Combine("WorldData", fileName);
 				float totalFileSize = 0;
 
 				var storage = UserStorage;
@@ -528,12 +509,7 @@ namespace Discovery {
 
 		public string[] GetFiles(string folder) {
 
-			var path = System.IO.Path.Combine(folder, "*.*");
-
-			var storage = UserStorage;
-			var files = GetFileNamesIn(storage, folder);
-
-			return files;
+			return GetFileNamesIn(UserStorage, folder);
 		}
 
 		/// <summary>
@@ -557,7 +533,6 @@ namespace Discovery {
 		public bool DeleteCacheFilesSmart(string folder, int count) {
 			try {
 				var storage = UserStorage;
-				var path = System.IO.Path.Combine(folder, "*.*");
 
 				var filenames = GetFileNamesIn(storage, folder);
 
@@ -568,25 +543,25 @@ namespace Discovery {
 				// Entries are keyed by last-write FILETIME. After Build, index 0 is taken to hold
 				// the oldest file, so the first (total - count) entries are deleted. For example,
 				// 12 files with count 10 deletes the 2 oldest.
-				var filesBySize = new BinaryArray<long, string>();
+				var filesByWriteTime = new BinaryArray<long, string>();
 				foreach (var s in filenames) {
 					var fullname = folder + "\\" + s;
 
 					var info = storage.GetLastWriteTime(fullname);
 
-					var bits = info.ToFileTime();
+					var fileTime = info.ToFileTime();
 
-					filesBySize.Add(bits, fullname);
+					filesByWriteTime.Add(fileTime, fullname);
 				}
 
-				filesBySize.Build();
+				filesByWriteTime.Build();
 
 				// Stored names are already full paths, so they can be passed straight to
 				// DeleteFile.
 				var filesToDelete = filenames.Length - count;
 
 				for (int i = 0; i < filesToDelete; i++) {
-					var del = filesBySize.ValueArray[i];
+					var del = filesByWriteTime.ValueArray[i];
 					storage.DeleteFile(del);
 				}
 			}
