@@ -69,7 +69,6 @@ namespace Discovery.GameEvents
         {
             BinaryArray<float, Vector3> vecMap = new BinaryArray<float, Vector3>();
             int searchSphereSize = 4;
-            Vector3 zero = Vector3.Zero;
             for (int x = -searchSphereSize; x <= searchSphereSize; x++)
             {
                 for (int y = -searchSphereSize; y <= searchSphereSize; y++)
@@ -88,7 +87,7 @@ namespace Discovery.GameEvents
                 }
             }
             vecMap.Build();
-            mSphereOffsets = vecMap.ValueArray.ToList().ToArray();
+            mSphereOffsets = vecMap.ValueArray;
         }
 
         float mLastParticleTime;
@@ -148,7 +147,7 @@ namespace Discovery.GameEvents
         /// Spawns 12 particles inside a cube of side expansionRadius; speed falls with squared
         /// distance, clamped so lSq is at least 1.
         /// </summary>
-        void DoExposion(Vector3 center, float expansionRadius)
+        void DoExplosion(Vector3 center, float expansionRadius)
         {
             int numParticles = 12;
             for (int i = 0; i < numParticles; i++)
@@ -235,8 +234,7 @@ namespace Discovery.GameEvents
                         if (j != 0)
                             continue;
                     }
-                    int tt = Game1.Instance.Terrain.GetTerrainType(x, y, z);
-                    var blockInfo = Game1.Instance.mBlockDefinitions.GetBlockInfo(tt);
+                    var blockInfo = Game1.Instance.mBlockDefinitions.GetBlockInfo(tType);
                     // Block is removed only when its definition allows the delete.
                     if (blockInfo.PreDelete(offVec))
                     {
@@ -260,7 +258,7 @@ namespace Discovery.GameEvents
             Game1.Instance.AddChunkForRebuild(chunk.mSouthEast);
             Game1.Instance.AddChunkForRebuild(chunk.mSouthWest);
             Game1.Instance.ExplosionSound.Play();
-            DoExposion(mPosition, 4);
+            DoExplosion(mPosition, 4);
         }
     }
 
@@ -277,7 +275,6 @@ namespace Discovery.GameEvents
         public override void Update(float msec)
         {
             base.Update(msec);
-            float t = mMSec;
         }
 
         public override bool Destroy
