@@ -32,9 +32,7 @@ namespace Discovery
         {
             // Extension and folders are dropped, as ContentManager loads by asset name.
             string realPath = Path.GetFileNameWithoutExtension(filename);
-            Texture2D result = null;
-                result = mContentManager.Load<Texture2D>(realPath);
-            return result;
+            return mContentManager.Load<Texture2D>(realPath);
         }
 
         /// <summary>
