@@ -36,7 +36,6 @@ namespace SollaRio
             mGraphicsDevice = gd;
             spriteBatch = new SpriteBatch(gd);
             mEffect = new BasicEffect(gd);
-            var p = mGraphicsDevice.PresentationParameters;
             mRenderTarget = new RenderTarget2D(mGraphicsDevice, width, height, false, SurfaceFormat.Color, DepthFormat.None);
             mMSec = 0;
 

@@ -30,8 +30,8 @@ namespace SollaRio
         public void Update(float msec)
         {
             MSec += msec;
-            Position = cameraCurvePosition.GetPointOnCurve((float)MSec);
-            Rotation = cameraCurveRotation.GetPointOnCurve((float)MSec);
+            Position = cameraCurvePosition.GetPointOnCurve(MSec);
+            Rotation = cameraCurveRotation.GetPointOnCurve(MSec);
         }
 
         public void Compile()

@@ -75,9 +75,7 @@ namespace SollaRio
 
         public float GetPointOnCurve(float time)
         {
-            float result = curveX.Evaluate(time);
-
-            return result;
+            return curveX.Evaluate(time);
         }
     }
 }

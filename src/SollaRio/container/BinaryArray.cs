@@ -190,7 +190,7 @@ namespace SollaRio.container
             }
 
             // will be use to interpolate between the key values
-            t = (key - vA) / ((float)(vB - vA));
+            t = (key - vA) / (vB - vA);
         }
     }
 }
