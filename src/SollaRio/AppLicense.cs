@@ -83,10 +83,7 @@ namespace SollaRio
 
         public static string GetWindowsLiveAnonymousID()
         {
-            string ret = String.Empty;
-
-            ret = CalculateMD5Hash("amalthea");
-            return ret;
+            return CalculateMD5Hash("amalthea");
         }
 
         /// <summary>
@@ -113,11 +110,7 @@ namespace SollaRio
         /// </summary>
         public static string GetDeviceAnonymousID()
         {
-            string ret = String.Empty;
-
-            ret = CalculateMD5Hash(Android.OS.Build.Fingerprint);
-
-            return ret;
+            return CalculateMD5Hash(Android.OS.Build.Fingerprint);
         }
 
         static private void MessageBoxEndNoAction(IAsyncResult result)
@@ -188,7 +181,7 @@ namespace SollaRio
             try
             {
                 HttpWebRequest request = (HttpWebRequest)result.AsyncState;
-                WebResponse response = (WebResponse)request.EndGetResponse(result);
+                WebResponse response = request.EndGetResponse(result);
                 StreamReader ioStream = new StreamReader(response.GetResponseStream());
                 ioStream.ReadToEnd();
                 response.Close();
@@ -307,9 +300,7 @@ namespace SollaRio
         /// </summary>
         public static void SendBugReport(string productname)
         {
-            string subject = "";
-
-            subject = "[" + productname + "+]" + " Feedback - FULL ( v" + AssemblyVersion.ToString() + " )";
+            string subject = "[" + productname + "+]" + " Feedback - FULL ( v" + AssemblyVersion.ToString() + " )";
 
             Intent emailIntent = new Intent(Intent.ActionSendto);
 
@@ -372,10 +363,6 @@ namespace SollaRio
 	        	{
 	        		ret = ((System.Reflection.AssemblyProductAttribute)attribute).Product;
 	        	}
-                if (attribute is System.Reflection.AssemblyFileVersionAttribute)
-                {
-                    object ddd = ((System.Reflection.AssemblyFileVersionAttribute)attribute).Version;
-                }
             }
             Is512MB = true;
 
